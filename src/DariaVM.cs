@@ -738,8 +738,8 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
             //                pack://application:,,,/Ixtelin.Synapse3_145_0.Resources;component/Images/145_0_0_BottomButton.png
             string defaultImagePath = $"pack://application:,,,/Ixtelin.Synapse3_{device.Product_ID}_{device.Edition_ID}.Resources;component/Images/{device.Product_ID}_{device.Edition_ID}_{device.Layout}_BottomButton.png";
             
-            // The IDs returned here may differ from the device's own. They are used only for the
-            // resource-folder path.
+            // The IDs returned here may differ from the device's own: an edition that ships no
+            // images uses edition 0 of its product, for both the assembly and the image name.
             ResourceHelper.GetDeviceDeatils(device, out uint prod, out uint edition);
 
             // The device resource folder is looked up first. The resolved image is used only when
@@ -748,7 +748,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
             var importSource = ResourceHelper.GetResourceDirectory(device); // Check if PID EID folder exist
             if(importSource.Any())
             {
-                string resourceImagePath = $"pack://application:,,,/Ixtelin.Synapse3_{prod}_{edition}.Resources;component/Images/{prod}_{device.Edition_ID}_{device.Layout}_BottomButton.png";
+                string resourceImagePath = $"pack://application:,,,/Ixtelin.Synapse3_{prod}_{edition}.Resources;component/Images/{prod}_{edition}_{device.Layout}_BottomButton.png";
                 if (ResourceHelper.ResourceImageExist(new Uri(resourceImagePath)))
                 {
                     return resourceImagePath;
