@@ -2,7 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using System.Windows.Threading;
 using Ixtelin.Synapse3.Advanced.ViewModel;
 using Ixtelin.Synapse3.Common;
 using Unity;
@@ -37,19 +39,25 @@ namespace Ixtelin.Synapse3.Advanced
         /// <summary>
         /// The service has finished every write by the time the view model raises these, so the
         /// busy indicator goes and the processed ids are cleared. After a change to the slots they
-        /// are read again, which also enables the slots that were just written.
+        /// are read again, which also enables the slots that were just written; after a new
+        /// profile list, which may hold a new selection, the list shows the selected profile.
+        /// Both run after the bindings have taken the new values.
         /// </summary>
         private void ViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "UpdateBindings" || e.PropertyName == "GetProfileList")
             {
-                Dispatcher.BeginInvoke(new Action(() =>
+                Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                 {
                     customizeTabBusyAnimation.Visibility = Visibility.Hidden;
                     UtilityFunctions.OBMProcessingProfilesIds.Clear();
                     if (e.PropertyName == "UpdateBindings")
                     {
                         viewModel.InitializeOBM();
+                    }
+                    else
+                    {
+                        profileList.GetBindingExpression(Selector.SelectedItemProperty).UpdateTarget();
                     }
                 }));
             }
