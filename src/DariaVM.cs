@@ -542,7 +542,8 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                 {
                     for (int i = 0; i <= MaxObmProfiles; i++)
                     {
-                        DariaOnBoardMemory dariaOnBoardMemory = GetDaria.DariaOnBoardMemoryList.FirstOrDefault(o => o.Index == i);
+                        // The list is rebuilt on the UI thread, so it is searched there too.
+                        DariaOnBoardMemory dariaOnBoardMemory = Application.Current.Dispatcher.Invoke(() => GetDaria.DariaOnBoardMemoryList.FirstOrDefault(o => o.Index == i));
                         if (dariaOnBoardMemory != null)
                         {
                             OnBoardMemSlot onBoardMemSlot = new OnBoardMemSlot() { Index = i };
@@ -573,7 +574,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
         public async Task UpdateStoredMacrosList()
         {
             RzLogger.WriteLine("DariaVM UpdateStoredMacrosList called");
-            GetDaria.DariastoredMacrosList = new ObservableCollection<DariaStoredMacros>();
+            ObservableCollection<DariaStoredMacros> storedMacrosList = new ObservableCollection<DariaStoredMacros>();
             Device device = ApplicationSetting.GetApplicationSettingInstance().CurrentDevice.ConvertDevice();
             using (MacroClient macroClient = new MacroClient())
             {
@@ -582,7 +583,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                     // The memory figure is reset to a budget of 100 on every call, and the size of
                     // each stored macro is subtracted from it. It is recomputed from scratch
                     // rather than adjusted, so calling this repeatedly does not drift.
-                    GetDaria.AvailableMem = 100;
+                    int availableMem = 100;
                     List<OnBoardMacro> obmMacros = await obmClient.GetOnBoardMacroProfileListAsync(device);
                     if (obmMacros != null)
                     {
@@ -597,16 +598,16 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                                 // profile names are collected without duplicates. RequiredMem ends
                                 // up as the last size seen, while every size is still subtracted
                                 // from AvailableMem.
-                                var dariaStoredMacros = GetDaria.DariastoredMacrosList.FirstOrDefault(x => x.MacroName == obmMacro.Name);
+                                var dariaStoredMacros = storedMacrosList.FirstOrDefault(x => x.MacroName == obmMacro.Name);
                                 if (dariaStoredMacros == null)
                                 {
                                     dariaStoredMacros = new DariaStoredMacros();
-                                    GetDaria.DariastoredMacrosList.Add(dariaStoredMacros);
+                                    storedMacrosList.Add(dariaStoredMacros);
                                 }
                                 dariaStoredMacros.IsSupported = true;
                                 dariaStoredMacros.MacroName = macro.Name;
                                 dariaStoredMacros.RequiredMem = size;
-                                GetDaria.AvailableMem -= size;
+                                availableMem -= size;
                                 foreach (OnBoardProfile item in obmMacro.OnBoardProfiles)
                                 {
                                     if (!dariaStoredMacros.ProfileNames.Contains(item.Name))
@@ -620,11 +621,11 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                     // If no macro took anything from the budget but at least one slot holds a
                     // profile, one unit is subtracted. The figure then shows 99 instead of 100, so
                     // assigned profiles never read as using no memory.
-                    if (GetDaria.AvailableMem == 100)
+                    if (availableMem == 100)
                     {
                         if (GetDaria.DariaOnBoardMemoryList.FirstOrDefault(d => d.ProfileAssigned == true) != null)
                         {
-                            GetDaria.AvailableMem -= 1;
+                            availableMem -= 1;
                         }
                     }
                     using (MappingClient mappLient = new MappingClient())
@@ -649,10 +650,10 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                                                 // and needs more than what is left at this point.
                                                 // Macros that still fit are not added to the list at
                                                 // all.
-                                                if (size > GetDaria.AvailableMem)
+                                                if (size > availableMem)
                                                 {
                                                     DariaStoredMacros store = new DariaStoredMacros { IsSupported = false, MacroName = macro.Name, RequiredMem = size };
-                                                    GetDaria.DariastoredMacrosList.Add(store);
+                                                    storedMacrosList.Add(store);
                                                 }
                                             }
                                         }
@@ -661,6 +662,10 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                             }
                         }
                     }
+                    // The figure and the list are built locally and published together, so
+                    // refreshes that overlap do not reset or add to each other's.
+                    GetDaria.AvailableMem = availableMem;
+                    GetDaria.DariastoredMacrosList = storedMacrosList;
                 }
             }
             RzLogger.WriteLine("DariaVM UpdateStoredMacrosList Completed");
@@ -1237,10 +1242,11 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                 DariaProfile selectedDariaProfile = this.SelectedProfile;
                 using (ProfileControllerClient profileContollerClient = new ProfileControllerClient())
                 {
+                    string previousName = selectedDariaProfile.DeviceProfile.Name;
                     selectedDariaProfile.DeviceProfile.Name = profileName;
-                    selectedDariaProfile.ProfileNameLocal = profileName;
                     if (profileContollerClient.Rename(selectedDariaProfile.DeviceProfile) == true)
                     {
+                        selectedDariaProfile.ProfileNameLocal = profileName;
                         if (GetDaria.DariaOnBoardMemoryList.FirstOrDefault(o => o.Profile.DeviceProfile.ProfileId == SelectedProfile.DeviceProfile.ProfileId) != null)
                         {
                             UtilityFunctions.OBMProcessingProfilesIds.Add(selectedDariaProfile.DeviceProfile.ProfileId);
@@ -1257,6 +1263,10 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                         }
                         UpdateStoredMacrosList();
                         UpdateOnBoardMemorySlotsInfo();
+                    }
+                    else
+                    {
+                        selectedDariaProfile.DeviceProfile.Name = previousName;
                     }
                 }
             }
