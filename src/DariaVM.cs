@@ -190,7 +190,6 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
             {
                 if (objCalibration != value)
                 {
-                    var temp = objCalibration;
                     objCalibration = value;
                     OnPropertyChanged("GetSetCalibrationModel");
                 }
@@ -522,7 +521,7 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                                 dariaOnBoardMemory.Profile = new DariaProfile() { DeviceProfile = (i == 0) ? SelectedProfile?.DeviceProfile : new Profile(), ProfileNameLocal = (i == 0) ? SelectedProfile?.ProfileNameLocal : Dragheretext, DragProfileLanguageKey = "Drag_Here" };
                                 dariaOnBoardMemory.ProfileAssigned = false;
                             }
-                            GetDaria.DariaOnBoardMemoryList.Add(dariaOnBoardMemory as DariaOnBoardMemory);
+                            GetDaria.DariaOnBoardMemoryList.Add(dariaOnBoardMemory);
                         }
                     }
                 }
