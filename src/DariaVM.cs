@@ -627,9 +627,9 @@ namespace Ixtelin.Synapse3.Advanced.ViewModel
                             availableMem -= 1;
                         }
                     }
-                    using (MappingClient mappLient = new MappingClient())
+                    using (MappingClient mappingClient = new MappingClient())
                     {
-                        Mappings mappings = mappLient.GetByDeviceHandle(device.Handle);
+                        Mappings mappings = mappingClient.GetByDeviceHandle(device.Handle);
                         if (mappings != null)
                         {
                             foreach (Mapping mapping in mappings.MappingList)
